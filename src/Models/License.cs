@@ -1,0 +1,14 @@
+using syreFen.Controllers;
+
+namespace syreFen.Models
+{
+    public class License
+    {
+        public string Vehicle;
+        public string VIN;
+
+        public License()
+        {
+        }
+    }
+}

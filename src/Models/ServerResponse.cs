@@ -1,0 +1,7 @@
+namespace syreFen.Models
+{
+    public class ServerResponse
+    {
+        public ServerResponse() { }
+    }
+}
