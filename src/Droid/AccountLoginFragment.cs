@@ -6,7 +6,6 @@ using Plugin.CurrentActivity;
 using syreFen.Models;
 using System.Threading.Tasks;
 using Android.App;
-using syreFen.Properties;
 using Android.Content;
 using Android.Support.V4.App;
 

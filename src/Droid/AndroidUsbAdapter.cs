@@ -1,6 +1,5 @@
 using Android.Content;
 using Android.Hardware.Usb;
-using Java.Nio;
 
 namespace syreFen.Droid
 {

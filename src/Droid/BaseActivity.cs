@@ -1,14 +1,10 @@
 using Android.App;
-using Android.Content.PM;
 using Android.OS;
 using Android.Support.V7.App;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
-using Android.Webkit;
-using Android.Support.Design.Widget;
 using Android.Support.V7.Widget;
-using Android.Support.V4.Widget;
 
 namespace syreFen.Droid
 {

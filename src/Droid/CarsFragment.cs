@@ -10,7 +10,6 @@ using System.Collections.Specialized;
 using System.Threading.Tasks;
 using AlertDialog = Android.App.AlertDialog;
 using Button = Android.Widget.Button;
-using SyreFen.Shared.Managers;
 using Plugin.CurrentActivity;
 using syreFen.Models;
 using Android.Content;

@@ -1,7 +1,6 @@
 using System;
 
 using Android.OS;
-using Android.Renderscripts;
 using Android.Views;
 using Android.Widget;
 

@@ -5,10 +5,7 @@ using Plugin.Connectivity;
 using Plugin.InAppBilling;
 using System.Collections.Generic;
 using syreFen.Models;
-using syreFen.Tools;
-using syreFen.Properties;
 using Plugin.CurrentActivity;
-using syreFen.Strings;
 
 namespace syreFen.Droid
 {
@@ -199,7 +196,8 @@ namespace syreFen.Droid
                     Coding = verify.Coding,
                     Fingerprint = verify.Fingerprint,
                     PartNo = verify.PartNo,
-                    SerialNo = verify.SerialNo
+                    SerialNo = verify.SerialNo,
+                    LastUpdated = verify.Updated
                 }, false);
             }
 

@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using System.Collections.Specialized;
 using System.Threading.Tasks;
-using SyreFen.Shared.Managers;
 using Plugin.CurrentActivity;
 using syreFen.Models;
 using Android.Content;
@@ -206,6 +205,7 @@ namespace syreFen.Droid
 
                 try
                 {
+                    Operation.ClearFaultCodes();
                     CrossCurrentActivity.Current.Activity.RunOnUiThread(() =>
                     {
                         toolView.StatusMessage.Text = CrossCurrentActivity.Current.AppContext.Resources.GetString(Resource.String.dtccleared);

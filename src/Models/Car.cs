@@ -1,5 +1,5 @@
 using nordaNo.Models;
-using Operation;
+using static Operation;
 using System;
 using System.Collections.Generic;
 

@@ -1,5 +1,3 @@
-using syreFen.Controllers;
-
 namespace syreFen.Models
 {
     public class License

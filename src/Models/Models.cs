@@ -19,7 +19,8 @@ namespace syreFen.Models
     {
         Error,
         Success,
-        Retry
+        Retry,
+        None
     }
 
     public enum PurchaseOrigin

@@ -1,4 +1,3 @@
-using syreFen.Controllers;
 using Newtonsoft.Json;
 
 namespace syreFen.Models

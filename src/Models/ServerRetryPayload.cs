@@ -1,4 +1,3 @@
-using syreFen.Controllers;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 using Plugin.Connectivity.Abstractions;
