@@ -80,6 +80,11 @@ namespace syreFen.Tests
             Assert.Equal("GPA.2", Purchases.RetrySyncPurchase.Id);
             Assert.Equal("WBAPX5350AE000002", Purchases.RetrySyncPurchase.VIN);
             Assert.Equal("4.99EUR", Purchases.ProductPriceESeriesGoogle);
+
+            // The licence list the app registers at start shows the verified car.
+            var licences = new LicensesViewModel();
+            licences.LoadItemsCommand.Execute(null);
+            Assert.Contains(licences.Items, l => l.VIN == "WBAPU9350BE000001");
         }
 
         [Fact]
