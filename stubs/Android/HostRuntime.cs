@@ -46,6 +46,9 @@ namespace Android.App
         public static Activity Current { get { lock (stack) return stack.Count > 0 ? stack[^1] : null; } }
         public static bool Running => !stopped && Current != null;
 
+        // The phone's network, switched by the user (the host's network on|off); on at start.
+        public static bool Network { get; set; } = true;
+
         public static void Start(Assembly app)
         {
             Stop();
@@ -56,6 +59,7 @@ namespace Android.App
             Usb = new UsbManager();
             Power = new PowerManager();
             lock (Errors) Errors.Clear();
+            Network = true;
             var main = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                 ?? throw new InvalidOperationException($"no [Activity(MainLauncher = true)] in {app.GetName().Name}");
             stopped = false;
@@ -175,7 +179,8 @@ namespace Android.App
             {
                 if (!stack.Contains(activity)) return;
             }
-            Move(activity, 1);
+            // A stopped activity is only destroyed; a running one pauses first.
+            if (activity.State > 0) Move(activity, 1);
             lock (stack) stack.Remove(activity);
             if (Current is Activity below) Move(below, 2);
             else menu = new OptionsMenu();

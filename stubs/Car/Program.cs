@@ -12,6 +12,7 @@ namespace CarStandIn
         {
             int port = args.Length > 1 ? int.Parse(args[1]) : (string)JObject.Parse(File.ReadAllText(args[0]))["Series"] == "F" ? 6801 : 35000;
             new CarServer(args[0], port).Start();
+            Console.WriteLine($"[car] {args[0]} on 127.0.0.1:{port}");
             Thread.Sleep(Timeout.Infinite);
         }
     }

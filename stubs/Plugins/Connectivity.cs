@@ -1,6 +1,5 @@
-// Stand-in for Plugin.Connectivity: the phone is online when any network interface of this machine is up (loopback counts).
-using System.Linq;
-using System.Net.NetworkInformation;
+// Stand-in for Plugin.Connectivity: reports the phone's network as the host has it (network on|off).
+using Android.App;
 using Plugin.Connectivity.Abstractions;
 
 namespace Plugin.Connectivity.Abstractions
@@ -20,7 +19,6 @@ namespace Plugin.Connectivity
 
     class ConnectivityImplementation : IConnectivity
     {
-        public bool IsConnected => NetworkInterface.GetAllNetworkInterfaces()
-            .Any(n => n.OperationalStatus == OperationalStatus.Up || n.NetworkInterfaceType == NetworkInterfaceType.Loopback);
+        public bool IsConnected => HostRuntime.Network;
     }
 }

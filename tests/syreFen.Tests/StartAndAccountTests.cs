@@ -78,6 +78,28 @@ namespace syreFen.Tests
         }
 
         [Fact]
+        public void LoginWithoutNetworkShowsTheNoInternetDialogAndRetries()
+        {
+            _app.Server(Data());
+            HostRuntime.Network = false;
+            try
+            {
+                Login(_app, "driver@test", Password);
+                Assert.Contains("dialog \"No internet connection\"", Screen);
+                Assert.True(HostRuntime.Find("login_request").Enabled);
+                Assert.False(Account.Exists);
+
+                HostRuntime.Network = true;
+                HostRuntime.DialogButton("Retry");
+                Until(() => Account.Exists && Visible("connect"));
+            }
+            finally
+            {
+                HostRuntime.Network = true;
+            }
+        }
+
+        [Fact]
         public void WrongPasswordIsRefusedByTheServer()
         {
             _app.Server(Data());

@@ -27,9 +27,10 @@ static class Program
                 "back" => HostRuntime.Back,
                 "usb" when rest == "attach" => HostRuntime.UsbAttach,
                 "usb" when rest == "detach" => HostRuntime.UsbDetach,
+                "network" when rest == "on" || rest == "off" => () => HostRuntime.Network = rest == "on",
                 "wait" => () => HostRuntime.WaitIdle(rest.Length > 0 ? int.Parse(rest) * 1000 : 2000, 120000),
                 "quit" => null,
-                _ => () => throw new ArgumentException($"unknown command '{line}' (tap ID [ROW], type ID TEXT, menu ITEM, dialog BUTTON, back, usb attach|detach, wait [SECONDS], quit)")
+                _ => () => throw new ArgumentException($"unknown command '{line}' (tap ID [ROW], type ID TEXT, menu ITEM, dialog BUTTON, back, usb attach|detach, network on|off, wait [SECONDS], quit)")
             };
             if (command == null) break;
             try
