@@ -48,7 +48,10 @@ public static class Operation
 
     public static bool IsESeries(syreFen.Models.Car car = null) => car == null ? Car.Connected && LastSeriesConnection == SupportedSeries.E : car.XWE.Count == 0;
 
-    public static bool IsFSeries(syreFen.Models.Car car = null) => car == null ? Car.Connected && LastSeriesConnection == SupportedSeries.F : car.XWE.Count > 0;
+    public static bool IsFSeries(syreFen.Models.Car car) => car == null ? Car.Connected && LastSeriesConnection == SupportedSeries.F : car.XWE.Count > 0;
+
+    /// <summary>The car last read, connected or not, is F series.</summary>
+    public static bool IsFSeries() => LastSeriesConnection == SupportedSeries.F;
 
     public static bool IsESeriesConnection() => _link == Link.Usb || _link == Link.Wifi;
 
@@ -146,13 +149,13 @@ public static class Operation
                 car.ZB = software;
 
             Car.Details = car;
-            // The saved car keeps its mode, coding backup and last update.
+            // A saved car that was read before keeps its mode, coding and its backup, and last
+            // update; one known only from the account or the store has no details to carry over.
             var saved = Cars.FindCar(car.VIN);
             if (saved != null)
             {
-                car.FlashMode = saved.FlashMode;
-                car.CodingBackup = saved.CodingBackup;
-                car.LastUpdated = saved.LastUpdated;
+                if (!string.IsNullOrEmpty(saved.Variant))
+                    saved.TransferActive();
                 car.Uptodate = saved.Uptodate;
                 car.Account = saved.Account;
             }

@@ -73,6 +73,12 @@ namespace syreFen.Tests
             _app.Car("e-series", edit: json => json.Replace("\"Coding\": \"0A1F3C00B2407D1E9055C3A8\"", "\"Coding\": \"\"").Replace(EVin, "WBAPN53508P094112"));
             Connect(_app, BaseFragment.BaseFragmentType.MissingCoding);
             Assert.Equal("No (RWD only)", Text("awd"));
+            Assert.Equal("7630155 (sw out-of-date)", Text("sw_date"));
+
+            // An F-series car shows the version of its HWEL entry.
+            _app.Car("f-series", edit: json => json.Replace("\"Coding\": \"1C0F00A82B4410FF3E07D9\"", "\"Coding\": \"\"").Replace("WBA8B7104GK517320", "WBA8B7104GK599999"));
+            Connect(_app, BaseFragment.BaseFragmentType.MissingCoding);
+            Assert.Equal("0000215A 008.001.002 (sw out-of-date)", Text("sw_date"));
         }
 
         [Fact]

@@ -38,6 +38,12 @@ namespace syreFen.Tests
             Assert.Equal(Operation.FlashOption.RWD, saved.FlashMode);
             Assert.True(saved.Uptodate);
             Assert.NotEqual(System.DateTime.MinValue, saved.CodingBackup);
+
+            // The coding kept at the backup survives the next Connect of the recoded car.
+            _app.Car("e-series", edit: json => json.Replace("0A1F3C00B2407D1E9055C3A8", "0A1F3C00B2407D1E9055FFFF"));
+            CarLinkTests.Connect(_app, BaseFragment.BaseFragmentType.Flash);
+            Assert.Equal("0A1F3C00B2407D1E9055C3A8", Cars.FindCar(CarLinkTests.EVin).Coding);
+            Assert.Equal(saved.CodingBackup, Cars.FindCar(CarLinkTests.EVin).CodingBackup);
         }
 
         [Fact]

@@ -58,6 +58,10 @@ namespace syreFen.Tests
             Until(() => Screen.Contains("WBA8B7104GK517320"));
             Assert.Contains("Log out", Screen);
 
+            // The account's car, saved without its details, is read and licensed when it is connected.
+            _app.Car("f-series");
+            CarLinkTests.Connect(_app, syreFen.Droid.BaseFragment.BaseFragmentType.Flash);
+            _app.Home();
             HostRuntime.Menu("Log out");
             Until(() => Visible("login") && !Screen.Contains("WBA8B7104GK517320"));
             Assert.False(Account.Exists);
