@@ -178,7 +178,7 @@ public static class Operation
                 Cars.SaveCar(car, car.Account);
                 CarsFragment.UpdateCars();
                 if (Purchased() != PurchaseOrigin.None)
-                    BaseFragment.ShowFlash();
+                    ShowFlash();
                 else
                     BaseFragment.ShowPurchase();
             }
@@ -189,6 +189,19 @@ public static class Operation
             Car.Connected = false;
             BaseFragment.ShowConnection();
         }
+    }
+
+    /// <summary>
+    /// A licensed car goes to the flash screen with its Wi-Fi adapter or ENET link watched, as
+    /// PurchaseSuccessFragment's Continue does.
+    /// </summary>
+    public static void ShowFlash()
+    {
+        if (_link == Link.Wifi)
+            WatchWifiConnection();
+        else if (_link == Link.Enet)
+            WatchEnetConnection();
+        BaseFragment.ShowFlash();
     }
 
     private static void Status(string text)

@@ -49,6 +49,9 @@ namespace syreFen.Droid
         public override void OnStart()
         {
             base.OnStart();
+            // A car that has a licence is offered no purchase: it goes on to flashing as Connect takes it.
+            if (Operation.Purchased() != PurchaseOrigin.None)
+                Operation.ShowFlash();
             Purchases.OnPurchaseStart += OnPurchaseStart;
             Purchases.OnServerTalkStart += OnServerTalkStart;
             Purchases.OnServerTalkEnd += OnServerTalkEnd;

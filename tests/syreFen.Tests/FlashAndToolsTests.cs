@@ -58,7 +58,9 @@ namespace syreFen.Tests
         [Fact]
         public void LostLinkShowsTheConnectionScreen()
         {
-            var car = FlashScreen();
+            // A licensed car goes from Connect straight to the flash screen, with its link watched.
+            var car = LicenceTests.ConnectLicensed(_app);
+            CarLinkTests.Connect(_app, BaseFragment.BaseFragmentType.Flash);
             car.Stop();
             Until(() => BaseFragment.Active == BaseFragment.BaseFragmentType.Connection);
             Assert.False(Operation.Car.Connected);

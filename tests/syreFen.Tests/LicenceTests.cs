@@ -101,6 +101,10 @@ namespace syreFen.Tests
             Assert.Equal(PurchaseOrigin.Web, Operation.Purchased());
             Assert.Equal(0, Account.RedeemableESeries);
             Assert.Contains("\"RedeemableESeries\": 0", File.ReadAllText(data));
+
+            // The licensed car is offered no second purchase: OK leads on to flashing.
+            Tap("redeem_okay");
+            Until(() => BaseFragment.Active == BaseFragment.BaseFragmentType.Flash && Visible("flash_rwd_button"));
         }
 
         [Fact]
