@@ -1,7 +1,9 @@
-// Stand-in for Plugin.InAppBilling (the phone's store billing): answers unpaid unless a test's own call has set a purchase or a product.
+// Stand-in for Plugin.InAppBilling (the phone's store billing): sells the products in products.json beside it and answers unpaid unless a test's own call has set a purchase.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Threading.Tasks;
 
 namespace Plugin.InAppBilling
@@ -63,6 +65,8 @@ namespace Plugin.InAppBilling
     {
         static readonly List<InAppBillingPurchase> _owned = new();
         static readonly List<InAppBillingProduct> _products = new();
+        // The seller's catalogue, as the store holds it.
+        static readonly List<InAppBillingProduct> _catalogue = JsonSerializer.Deserialize<List<InAppBillingProduct>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "products.json")));
         static bool _payNext;
 
         // Test-only: nothing in the app or the host calls these.
@@ -78,7 +82,7 @@ namespace Plugin.InAppBilling
         public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds)
         {
             lock (_owned)
-                return Task.FromResult<IEnumerable<InAppBillingProduct>>(_products.Where(p => productIds.Contains(p.ProductId)).ToList());
+                return Task.FromResult<IEnumerable<InAppBillingProduct>>(_catalogue.Concat(_products).Where(p => productIds.Contains(p.ProductId)).ToList());
         }
 
         // The verifier is not run: the only purchases here are ones a test's own call set, which stand behind that check.

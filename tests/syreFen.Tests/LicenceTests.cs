@@ -72,6 +72,7 @@ namespace syreFen.Tests
             InAppBillingImplementation.Own(new InAppBillingPurchase { Id = "GPA.1", PurchaseToken = "t1", ProductId = "general_license", Payload = "{\"VIN\":\"WBAPU9350BE000001\"}", TransactionDateUtc = DateTime.UtcNow });
             InAppBillingImplementation.Own(new InAppBillingPurchase { Id = "GPA.2", PurchaseToken = "t2", ProductId = "general_license_2", Payload = "{\"VIN\":\"WBAPX5350AE000002\"}", TransactionDateUtc = DateTime.UtcNow });
             InAppBillingImplementation.SetProduct("general_license_3", "4.99", "EUR");
+            typeof(Purchases).GetProperty("ProductPriceESeriesGoogle").SetValue(null, "");
 
             Assert.True(Purchases.LoadPurchases().Result);
             Assert.True(Purchases.IsPurchased("WBAPU9350BE000001"));
