@@ -174,12 +174,18 @@ namespace syreFen.Droid
         {
             MainActivity.SetProgressBusy(ProgressActivity.ProgressStyle.Busy);
 
-            // Detail gathering runs off the UI thread; the busy indicator is cleared only when
-            // GatherDetails returns, so an exception there leaves it showing.
+            // Detail gathering runs off the UI thread; the busy indicator is cleared when
+            // GatherDetails returns or throws.
             Task.Run(() =>
             {
-                Operation.GatherDetails();
-                MainActivity.SetProgressBusy(ProgressActivity.ProgressStyle.None);
+                try
+                {
+                    Operation.GatherDetails();
+                }
+                finally
+                {
+                    MainActivity.SetProgressBusy(ProgressActivity.ProgressStyle.None);
+                }
             });
         }
     }
@@ -228,12 +234,13 @@ namespace syreFen.Droid
 
         void OnItemsChanged(object sender, NotifyCollectionChangedEventArgs args)
         {
-            // Collection changes may come from background threads, so the refresh is posted to the
-            // UI thread.
-            _activity.RunOnUiThread(NotifyDataSetChanged);
-
-            // This text is set directly on the calling thread, unlike the refresh above.
-            CarsFragment.SavedVehicles.Text = Application.Context.Resources.GetString(_viewModel.Items.Count > 0 ? Resource.String.yoursavedvehicles : Resource.String.pleaseconnecttoyourvehicle);
+            // Collection changes may come from background threads, so the refresh and the text are
+            // posted to the UI thread.
+            _activity.RunOnUiThread(() =>
+            {
+                NotifyDataSetChanged();
+                CarsFragment.SavedVehicles.Text = Application.Context.Resources.GetString(_viewModel.Items.Count > 0 ? Resource.String.yoursavedvehicles : Resource.String.pleaseconnecttoyourvehicle);
+            });
         }
     }
 

@@ -1,4 +1,5 @@
 // Stand-in for the Android host (Mono.Android): Android.Widget, not the real thing.
+using System;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -39,7 +40,7 @@ namespace Android.Widget
         public string Text
         {
             get => text;
-            set => text = value ?? "";
+            set => text = HostRuntime.OffUiThread ? throw new InvalidOperationException("Only the original thread that created a view hierarchy can touch its views.") : value ?? "";
         }
 
         public string Hint { get; set; }

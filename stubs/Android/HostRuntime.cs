@@ -45,6 +45,8 @@ namespace Android.App
 
         public static Activity Current { get { lock (stack) return stack.Count > 0 ? stack[^1] : null; } }
         public static bool Running => !stopped && Current != null;
+        // Android touches views on its UI thread only.
+        internal static bool OffUiThread => !stopped && Thread.CurrentThread != ui;
 
         // The phone's network, switched by the user (the host's network on|off); on at start.
         public static bool Network { get; set; } = true;

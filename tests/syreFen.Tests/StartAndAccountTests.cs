@@ -44,6 +44,14 @@ namespace syreFen.Tests
             // Purchases and the account were checked at start, and the app's build is current.
             Assert.False(Visible("internet"));
             Assert.False(Visible("updatenotice"));
+
+            // A car added off the UI thread, as a background load would, is listed.
+            var car = new Car { VIN = CarLinkTests.EVin };
+            System.Threading.Tasks.Task.Run(() => syreFen.Droid.CarsFragment.ViewModel.AddCar(car)).Wait();
+            Until(() => Text("savedvehicles") == "Your saved vehicles" && Screen.Contains(CarLinkTests.EVin));
+            HostRuntime.Run(() => syreFen.Droid.CarsFragment.ViewModel.Items.Remove(car));
+            // The row's icon can also be made from code, with no image or size.
+            HostRuntime.Run(() => new syreFen.Droid.Views.IconImageView(HostRuntime.Current));
             Assert.Empty(HostRuntime.Errors);
         }
 

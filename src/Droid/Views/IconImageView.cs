@@ -53,28 +53,28 @@ namespace syreFen.Droid.Views
             int imgWidth = styledAttributes.GetDimensionPixelSize(Resource.Styleable.IconImageView_imageWidth, -255);
             int imgHeight = styledAttributes.GetDimensionPixelSize(Resource.Styleable.IconImageView_imageHeight, -255);
 
-            if (imgWidth > 0 && imgHeight == -255)
+            if (imgWidth > 0 && imgHeight == -255 && _imageView.Drawable != null)
             {
                 // Height scales with the aspect ratio, e.g. a 48x24 drawable at width 96 gives
-                // height 48. The drawable and a non-zero intrinsic width are required here.
+                // height 48. A non-zero intrinsic width is required here.
                 imgHeight = (_imageView.Drawable.IntrinsicHeight * imgWidth) / _imageView.Drawable.IntrinsicWidth;
             }
-            else if (imgHeight > 0 && imgWidth == -255)
+            else if (imgHeight > 0 && imgWidth == -255 && _imageView.Drawable != null)
             {
                 imgWidth = (_imageView.Drawable.IntrinsicWidth * imgHeight) / _imageView.Drawable.IntrinsicHeight;
             }
             else
             {
-                // Either both sides were given, or neither, in which case each unset side takes
-                // the drawable's intrinsic size.
+                // Both sides were given, or neither, or there is no image to scale from: each
+                // unset side takes the drawable's intrinsic size, or wraps when there is no image.
                 if (imgWidth == -255)
                 {
-                    imgWidth = _imageView.Drawable.IntrinsicWidth;
+                    imgWidth = _imageView.Drawable?.IntrinsicWidth ?? ViewGroup.LayoutParams.WrapContent;
                 }
 
                 if (imgHeight == -255)
                 {
-                    imgHeight = _imageView.Drawable.IntrinsicHeight;
+                    imgHeight = _imageView.Drawable?.IntrinsicHeight ?? ViewGroup.LayoutParams.WrapContent;
                 }
             }
 
