@@ -31,7 +31,7 @@ namespace syreFen.Droid.Views
                     base.BreakStrategy = value;
                 }
             }
-            get { return base.BreakStrategy; }
+            get { return Build.VERSION.SdkInt >= BuildVersionCodes.M ? base.BreakStrategy : BreakStrategy.Simple; }
         }
 
         public CompatTextView(Context context) : base(context)
