@@ -116,7 +116,7 @@ namespace syreFen.Droid
     /// These attributes declare the attach/detach broadcasts and the device filter in the manifest.
     /// </summary>
     [BroadcastReceiver(Exported = true, Enabled = true, Permission = "android.permission.USB_PERMISSION")]
-    [Android.App.UsesLibrary("android.hardware.usb.host", Required = true)]
+    [Android.App.UsesFeature("android.hardware.usb.host", Required = true)]
 	[Android.App.MetaData("android.hardware.usb.action.USB_DEVICE_ATTACHED", Resource = "@xml/device_filter")]
 	[Android.App.MetaData("android.hardware.usb.action.USB_DEVICE_DETACHED", Resource = "@xml/device_filter")]
 	[Android.App.IntentFilter(new[] { UsbManager.ActionUsbDeviceAttached, UsbManager.ActionUsbDeviceDetached })]

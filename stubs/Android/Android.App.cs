@@ -34,9 +34,9 @@ namespace Android.App
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class UsesLibraryAttribute : Attribute
+    public sealed class UsesFeatureAttribute : Attribute
     {
-        public UsesLibraryAttribute(string name) { Name = name; }
+        public UsesFeatureAttribute(string name) { Name = name; }
         public string Name { get; }
         public bool Required;
     }
