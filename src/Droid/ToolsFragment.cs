@@ -137,8 +137,8 @@ namespace syreFen.Droid
             toolView.Description.Text = tool.Description;
 
             // The connection requirement is reported before the licence requirement; only one
-            // message shows. The first two branches set text but not visibility, so a recycled
-            // holder hidden earlier stays hidden.
+            // message shows, and a recycled holder hidden earlier shows it again.
+            toolView.StatusMessage.Visibility = ViewStates.Visible;
             if (tool.ButtonsConnectRequired && !connected)
                 toolView.StatusMessage.Text = Plugin.CurrentActivity.CrossCurrentActivity.Current.AppContext.Resources.GetString(Resource.String.connecttovehicle);
             else if (tool.ButtonsLicenseRequired && Operation.Purchased(null) == PurchaseOrigin.None)
