@@ -45,10 +45,11 @@ namespace syreFen.Tests
             Assert.False(Visible("internet"));
             Assert.False(Visible("updatenotice"));
 
-            // A car added off the UI thread, as a background load would, is listed.
-            var car = new Car { VIN = CarLinkTests.EVin };
+            // A car added off the UI thread, as a background load would, is listed; a VIN no other
+            // test saves, so removing the row leaves the list as it was.
+            var car = new Car { VIN = "WBAPM7356AE000003" };
             System.Threading.Tasks.Task.Run(() => syreFen.Droid.CarsFragment.ViewModel.AddCar(car)).Wait();
-            Until(() => Text("savedvehicles") == "Your saved vehicles" && Screen.Contains(CarLinkTests.EVin));
+            Until(() => Text("savedvehicles") == "Your saved vehicles" && Screen.Contains(car.VIN));
             HostRuntime.Run(() => syreFen.Droid.CarsFragment.ViewModel.Items.Remove(car));
             // The row's icon can also be made from code, with no image or size.
             HostRuntime.Run(() => new syreFen.Droid.Views.IconImageView(HostRuntime.Current));
