@@ -52,8 +52,7 @@ namespace syreFen.Droid
 
 		public static BaseFragment NewInstance()
 		{
-			var frag1 = new BaseFragment {Arguments = new Bundle()};
-			return frag1;
+			return new BaseFragment {Arguments = new Bundle()};
 		}
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

@@ -16,9 +16,7 @@ namespace syreFen.Droid
 
         public static DifferentFragment NewInstance()
         {
-            var fragment = new DifferentFragment { Arguments = new Bundle() };
-
-            return fragment;
+            return new DifferentFragment { Arguments = new Bundle() };
         }
 
         public override void OnCreate(Bundle savedInstanceState)

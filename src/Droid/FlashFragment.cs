@@ -34,8 +34,7 @@ namespace syreFen.Droid
 
 		public static FlashFragment NewInstance()
 		{
-			var frag = new FlashFragment { Arguments = new Bundle() };
-			return frag;
+			return new FlashFragment { Arguments = new Bundle() };
 		}
 
 		public override void OnCreate(Bundle savedInstanceState)

@@ -18,8 +18,7 @@ namespace syreFen.Droid
 
 		public static IncompatibleFragment NewInstance()
 		{
-			var frag = new IncompatibleFragment { Arguments = new Bundle() };
-			return frag;
+			return new IncompatibleFragment { Arguments = new Bundle() };
 		}
 
 		public override void OnCreate(Bundle savedInstanceState)

@@ -17,9 +17,7 @@ namespace syreFen.Droid
 
         public static MissingCodingFragment NewInstance()
         {
-            var fragment = new MissingCodingFragment { Arguments = new Bundle() };
-
-            return fragment;
+            return new MissingCodingFragment { Arguments = new Bundle() };
         }
 
         public override void OnCreate(Bundle savedInstanceState)

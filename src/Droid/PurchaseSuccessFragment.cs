@@ -18,9 +18,7 @@ namespace syreFen.Droid
 
         public static PurchaseSuccessFragment NewInstance()
         {
-            var fragment = new PurchaseSuccessFragment { Arguments = new Bundle() };
-
-            return fragment;
+            return new PurchaseSuccessFragment { Arguments = new Bundle() };
         }
 
         public override void OnCreate(Bundle savedInstanceState)
