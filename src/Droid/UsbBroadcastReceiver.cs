@@ -37,8 +37,8 @@ namespace syreFen.Droid
                 Android.App.Application.Context.RegisterReceiver(new AndroidUsbPermission(), new IntentFilter(USB_PERMISSION));
                 Registered = true;
             }
-            Android.App.PendingIntent mPermissionIntent = Android.App.PendingIntent.GetBroadcast(Android.App.Application.Context, 0, new Intent(USB_PERMISSION), 0);
-            Manager.RequestPermission(Device, mPermissionIntent);
+            Android.App.PendingIntent permissionIntent = Android.App.PendingIntent.GetBroadcast(Android.App.Application.Context, 0, new Intent(USB_PERMISSION), 0);
+            Manager.RequestPermission(Device, permissionIntent);
         }
 
         private static UsbDevice GetUsbDevice(UsbManager usbManager)
